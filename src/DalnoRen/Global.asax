@@ -1,0 +1,1 @@
+<%@ Application Inherits="DalnoRen.MvcApplication" Language="C#" %>
