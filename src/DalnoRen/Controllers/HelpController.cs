@@ -66,7 +66,7 @@ namespace DalnoRen.Controllers
             if (NodeNum > maxNodeNum)
                 throw new Exception(string.Format("节点数不能超过{0}", maxNodeNum));
             if (ParentId == 0)
-                Layer = string.Format("{0}{1}", NodeStartStr.PadLeft(maxNodeNum.ToString().Length - NodeNum.ToString().Length, '0'), NodeNum);
+                Layer = bll.getNotUserLayer(string.Empty, string.Format("{0}{1}", NodeStartStr.PadLeft(maxNodeNum.ToString().Length - NodeNum.ToString().Length, '0'), NodeNum), maxNodeNum);
             else
             {
                 BLL.Model.HelpContentInfo info = bll.GetModel(ParentId);
