@@ -40,7 +40,7 @@ namespace DalnoRen.BLL
             StringBuilder sql = new StringBuilder("feedback as a left join helpcontent as b on a.HelpId=b.HelpId where 1=1");
             if (!string.IsNullOrEmpty(key))
             {
-                sql.Append(" and (a.Content like @key or b.Title like @key)");
+                sql.Append(" and a.Content like @key");
                 sqlParams.Add(new SQLiteParameter("@key", string.Format("%{0}%", key)));
             }
             if (helpId > 0)
