@@ -12,7 +12,7 @@ namespace DalnoRen.Common
         public static List<T> PageForList<T>(List<T> list, int pageIndex, int pageSize, ref int count)
         {
             count = list.Count;
-            return list.Skip((Math.Max(pageIndex, 1) - 1) * pageSize).Take(pageSize).ToList();
+            return list.Skip((pageIndex - 1) * pageSize).Take(pageSize).ToList();
         }
     }
 }
