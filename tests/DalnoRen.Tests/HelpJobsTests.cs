@@ -40,6 +40,7 @@ namespace DalnoRen.Tests
             HttpResponseMessage signIn = Site.Post(visitor, "/User/Login", "UserName", "admin", "UserPwd", "admin888", "returnUrl", "/FeedBack/Index?helpId=1");
             Assert.Equal("/FeedBack/Index?helpId=1", Site.Location(signIn));
             Assert.Equal(HttpStatusCode.OK, visitor.GetAsync("/FeedBack/Index?helpId=1").Result.StatusCode);
+            Assert.DoesNotContain("admin888", (string)site.Scalar("select UserPwd from admin where UserName='admin'"));
         }
 
         [Fact]

@@ -19,8 +19,8 @@ create table feedback(
 create table admin(
   AdminId integer primary key autoincrement,
   UserName varchar(50) not null unique,
-  UserPwd varchar(50) not null,
+  UserPwd varchar(100) not null, -- Base64(盐):Base64(PBKDF2-SHA256,10万次,32字节), 见 BLL.Admin
   AddTime datetime,
   IsSys integer not null default 0
 );
-insert into admin(UserName,UserPwd,AddTime,IsSys) values('admin','admin888',datetime('now','localtime'),1);
+insert into admin(UserName,UserPwd,AddTime,IsSys) values('admin','hdT4dz6wMHz1W/WWkqYBLQ==:J6XkI5P//79UztuceDtoUdMiB+f9XFd1DXOhf9urVM4=',datetime('now','localtime'),1);
