@@ -44,7 +44,7 @@ namespace DalnoRen.BLL
             return Convert.ToInt32(SQLiteHelper.ExecuteScalar(sql, parentIdParam));
         }
 
-        public string getNotUserLayer(string parentLayer, string checkLayer,int maxCount)
+        public string getNotUsedLayer(string parentLayer, string checkLayer,int maxCount)
         {
             List<string> allLayers = new List<string>();
             string sql = "select Layer from helpcontent order by Layer";
@@ -204,7 +204,7 @@ namespace DalnoRen.BLL
         public List<HelpContentInfo> GetPage(string key,int pageIndex,int pageSize,out int recordCount)
         {
             int pageCount = 0;
-            string tablesAndWhere = "*";
+            string allFields = "*";
             List<SQLiteParameter> sqlParams = new List<SQLiteParameter>();
             StringBuilder sql = new StringBuilder("helpcontent where 1=1");
             if (!string.IsNullOrEmpty(key))
@@ -214,7 +214,7 @@ namespace DalnoRen.BLL
             }
             string viewConditions = "order by Layer asc";
             List<HelpContentInfo> allInfo = new List<HelpContentInfo>();
-            allInfo = SQLiteHelper.ExecutePage<HelpContentInfo>(tablesAndWhere, sql.ToString(), viewConditions, pageIndex, pageSize, out recordCount, out pageCount, getModel, sqlParams.ToArray());
+            allInfo = SQLiteHelper.ExecutePage<HelpContentInfo>(allFields, sql.ToString(), viewConditions, pageIndex, pageSize, out recordCount, out pageCount, getModel, sqlParams.ToArray());
 
             return allInfo;
         }

@@ -283,8 +283,8 @@ namespace DalnoRen.BLL
                 pageIndex = 1;
             }
 
-            int stratRecordIndex = (pageIndex - 1) * pageSize;
-            string resultCmdTxt = string.Format("SELECT {0} FROM {1} {2} LIMIT {3} OFFSET {4}", allFields, tablesAndWhere, orderFields, pageSize, stratRecordIndex);
+            int startRecordIndex = (pageIndex - 1) * pageSize;
+            string resultCmdTxt = string.Format("SELECT {0} FROM {1} {2} LIMIT {3} OFFSET {4}", allFields, tablesAndWhere, orderFields, pageSize, startRecordIndex);
             cmd.CommandText = resultCmdTxt;
             List<T> resultList = new List<T>();
             using (SQLiteDataReader rdr = cmd.ExecuteReader())

@@ -66,13 +66,13 @@ namespace DalnoRen.Controllers
             if (NodeNum > maxNodeNum)
                 throw new Exception(string.Format("节点数不能超过{0}", maxNodeNum));
             if (ParentId == 0)
-                Layer = bll.getNotUserLayer(string.Empty, string.Format("{0}{1}", NodeStartStr.PadLeft(maxNodeNum.ToString().Length - NodeNum.ToString().Length, '0'), NodeNum), maxNodeNum);
+                Layer = bll.getNotUsedLayer(string.Empty, string.Format("{0}{1}", NodeStartStr.PadLeft(maxNodeNum.ToString().Length - NodeNum.ToString().Length, '0'), NodeNum), maxNodeNum);
             else
             {
                 BLL.Model.HelpContentInfo info = bll.GetModel(ParentId);
                 Layer = string.Format("{0}{1}{2}", info.Layer, NodeStartStr.PadLeft(maxNodeNum.ToString().Length - NodeNum.ToString().Length, '0'), NodeNum);
                 //自动替换不符合的节点
-                Layer = bll.getNotUserLayer(info.Layer, Layer, maxNodeNum);
+                Layer = bll.getNotUsedLayer(info.Layer, Layer, maxNodeNum);
             }
             return Layer;
         }
@@ -189,15 +189,15 @@ namespace DalnoRen.Controllers
             string AllowExtension = System.Configuration.ConfigurationManager.AppSettings["UploadAllowExtension"].ToString();
             string[] AllowExtensionArray = AllowExtension.Split('|');
 
-            DirectoryInfo directorys = new DirectoryInfo(Server.MapPath("/upload"));
-            List<string> directoryFromPath = new List<string>();
-            var files = directorys.GetFiles();
+            DirectoryInfo directory = new DirectoryInfo(Server.MapPath("/upload"));
+            List<string> fileNames = new List<string>();
+            var files = directory.GetFiles();
             foreach (var file in files)
             {
-                directoryFromPath.Add(file.Name);
+                fileNames.Add(file.Name);
             }
-            directoryFromPath = directoryFromPath.OrderBy(m => m).ToList();
-            directoryFromPath = Common.utils.PageForList<string>(directoryFromPath, pageIndex, pageSize, ref count);
+            fileNames = fileNames.OrderBy(m => m).ToList();
+            fileNames = Common.utils.PageForList<string>(fileNames, pageIndex, pageSize, ref count);
             DalnoRen.Common.PageNavigator pn = DalnoRen.Common.PageNavigatorFactory.createFactory(DalnoRen.Common.PageNavigatorFactory.PageNavigatorType.NumberPage);
             pn.pageIndex = pageIndex;
             pn.pageSize = pageSize;
@@ -205,7 +205,7 @@ namespace DalnoRen.Controllers
             pn.url = DalnoRen.Common.WebHelper.GetQueryPage(this.Request.FilePath, "pageIndex");
             string pagestr = pn.Pagination();
             ViewBag.pagestr = pagestr;
-            ViewBag.list = directoryFromPath;
+            ViewBag.list = fileNames;
             ViewBag.CKEditorFuncNum = CKEditorFuncNum;
             return View();
         }
