@@ -213,10 +213,7 @@ namespace DalnoRen.BLL
                 sqlParams.Add(new SQLiteParameter("@key", string.Format("%{0}%", key)));
             }
             string viewConditions = "order by Layer asc";
-            List<HelpContentInfo> allInfo = new List<HelpContentInfo>();
-            allInfo = SQLiteHelper.ExecutePage<HelpContentInfo>(allFields, sql.ToString(), viewConditions, pageIndex, pageSize, out recordCount, out pageCount, getModel, sqlParams.ToArray());
-
-            return allInfo;
+            return SQLiteHelper.ExecutePage<HelpContentInfo>(allFields, sql.ToString(), viewConditions, pageIndex, pageSize, out recordCount, out pageCount, getModel, sqlParams.ToArray());
         }
         public SQLiteParameter[] getSQLiteParameter(HelpContentInfo info)
         {

@@ -20,9 +20,8 @@ namespace DalnoRen.Controllers
         public ActionResult Index(string key = "", int helpId = 0, int pageIndex = 1)
         {
             int count = 0;
-            List<BLL.Model.FeedBackInfo> list = new List<BLL.Model.FeedBackInfo>();
             BLL.FeedBack bll = new BLL.FeedBack();
-            list = bll.GetPage(key, pageIndex, pageSize, out count, helpId);
+            List<BLL.Model.FeedBackInfo> list = bll.GetPage(key, pageIndex, pageSize, out count, helpId);
             Common.PageNavigator pn = Common.PageNavigatorFactory.createFactory(Common.PageNavigatorFactory.PageNavigatorType.NumberPage);
             pn.pageIndex = pageIndex;
             pn.pageSize = pageSize;

@@ -22,9 +22,8 @@ namespace DalnoRen.Controllers
         public ActionResult Index(string key = "", int pageIndex = 1)
         {
             int count = 0;
-            List<BLL.Model.HelpContentInfo> list = new List<BLL.Model.HelpContentInfo>();
             BLL.HelpContent bll = new BLL.HelpContent();
-            list = bll.GetPage(key, pageIndex, pageSize, out count);
+            List<BLL.Model.HelpContentInfo> list = bll.GetPage(key, pageIndex, pageSize, out count);
 
             Common.PageNavigator pn = Common.PageNavigatorFactory.createFactory(Common.PageNavigatorFactory.PageNavigatorType.NumberPage);
             pn.pageIndex = pageIndex;
@@ -165,7 +164,7 @@ namespace DalnoRen.Controllers
             //上传文件的路径
             string SavePath = Server.MapPath(saveUrl);
             string fileType = Path.GetExtension(upload.FileName).ToLower();
-            string AllowExtension =System.Configuration.ConfigurationManager.AppSettings["UploadAllowExtension"].ToString();
+            string AllowExtension =System.Configuration.ConfigurationManager.AppSettings["UploadAllowExtension"];
             string[] AllowExtensionArray = AllowExtension.Split('|');
 
             if (AllowExtensionArray.Contains(fileType))
@@ -186,7 +185,7 @@ namespace DalnoRen.Controllers
         {
             string CKEditorFuncNum = System.Web.HttpContext.Current.Request["CKEditorFuncNum"];
             int count = 0;
-            string AllowExtension = System.Configuration.ConfigurationManager.AppSettings["UploadAllowExtension"].ToString();
+            string AllowExtension = System.Configuration.ConfigurationManager.AppSettings["UploadAllowExtension"];
             string[] AllowExtensionArray = AllowExtension.Split('|');
 
             DirectoryInfo directory = new DirectoryInfo(Server.MapPath("/upload"));
