@@ -8,14 +8,14 @@ using Xunit;
 
 namespace DalnoRen.Tests
 {
-    /// <summary>Jobs 1 to 7 of JOBS.md: sign-in and the help topics, over HTTP.</summary>
+    /// <summary>Sign-in and the help topics, over HTTP.</summary>
     [Collection("site")]
-    public class HelpJobsTests
+    public class HelpPagesTests
     {
         private readonly Site site;
         private readonly HttpClient client;
 
-        public HelpJobsTests(Site site)
+        public HelpPagesTests(Site site)
         {
             this.site = site;
             client = site.Client();

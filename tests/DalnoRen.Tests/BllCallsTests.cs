@@ -9,14 +9,14 @@ using Xunit;
 
 namespace DalnoRen.Tests
 {
-    /// <summary>Jobs 11 to 13 of JOBS.md: public calls of the BLL, on the test site's database.</summary>
+    /// <summary>Public calls of the BLL, on the test site's database.</summary>
     [Collection("site")]
-    public class BllJobsTests
+    public class BllCallsTests
     {
         private readonly HelpContent bll = new HelpContent();
         private readonly string token = Site.Token();
 
-        public BllJobsTests(Site site)
+        public BllCallsTests(Site site)
         {
             site.UseForBll();
         }

@@ -5,14 +5,14 @@ using Xunit;
 
 namespace DalnoRen.Tests
 {
-    /// <summary>Jobs 8 to 10 of JOBS.md: the feedback and the message pages, over HTTP.</summary>
+    /// <summary>The feedback and the message pages, over HTTP.</summary>
     [Collection("site")]
-    public class FeedBackJobsTests
+    public class FeedBackPagesTests
     {
         private readonly Site site;
         private readonly HttpClient client;
 
-        public FeedBackJobsTests(Site site)
+        public FeedBackPagesTests(Site site)
         {
             this.site = site;
             client = site.Client();
